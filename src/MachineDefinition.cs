@@ -26,7 +26,12 @@ namespace BrideVan.CommonComponents.Configuration
 
             // The drive is taken from the common program files folder rather than assumed, so a
             // system installed on a drive other than C: is handled.
-            baseInstallDrive = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles));
+            // Where the folder is empty, as under Mono, the default drive stays.
+            string commonProgramFiles = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+            if (commonProgramFiles.Length > 0)
+            {
+                baseInstallDrive = Path.GetPathRoot(commonProgramFiles);
+            }
         }
 
         internal MachinePlatform Platform

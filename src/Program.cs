@@ -94,8 +94,7 @@ namespace BrideVan.CommonComponents.Configuration
                     ShowConsoleMessage("");
                     ShowConsoleMessage("Warning! No configuration project file name specified.");
                     ShowConsoleHelp();
-                    // There is no message loop here, so the return is what actually ends the run.
-                    System.Windows.Forms.Application.Exit();
+                    // There is no message loop here, so the return is what ends the run.
                     return;
                 }
             }

@@ -61,13 +61,13 @@ namespace BrideVan.CommonComponents.Configuration
                 case MachinePlatform.Platform64bit:
                     switch (this.sourceFile.Relativity)
                     {
-                        case PathRelativity.BaseX86Drive:
-                        case PathRelativity.BaseX86Windows:
+                        case PathRelativity.ProgramFilesx86:
+                        case PathRelativity.ProgramFilesx86Common:
                             this.taskPlatform = MachinePlatform.Platform64bit;
                             break;
-                        // For Base32bit and Base64bit, the 32-bit default set above is kept.
-                        case PathRelativity.Base32bit:
-                        case PathRelativity.Base64bit:
+                        // For the ProgramFiles bases, the 32-bit default set above is kept.
+                        case PathRelativity.ProgramFiles:
+                        case PathRelativity.ProgramFilesCommon:
                             break;
                         default:
                             this.taskPlatform = MachinePlatform.Platform32bit;
@@ -192,7 +192,7 @@ namespace BrideVan.CommonComponents.Configuration
             // The task name is padded to 75 characters so that the "Result:" column lines up in
             // the report.
             string lingText = string.Format(" > Task: '{0}' ", this.name).PadRight(75);
-            Program.ShowConsoleMessage(string.Format(lingText, true));
+            Program.ShowConsoleMessage(lingText, true);
             RelatedReport.Write(string.Format(lingText, this.name));
             RelatedReport.Write("Result: ");
             if (this.enabled)
