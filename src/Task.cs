@@ -200,7 +200,7 @@ namespace BrideVan.CommonComponents.Configuration
                 if (!this.ValidateTask(TaskValidationMode.Execution))
                 {
                     tempMessage = "Task validation failure:";
-                    Program.ShowConsoleMessage(tempMessage, true);
+                    Program.ShowConsoleMessage(tempMessage);
                     RelatedReport.WriteLine(tempMessage);
                     RelatedReport.WriteLine(string.Format("         ({0})", this.statusInfo));
                     returnResult.ResultCode = TaskExeuctionResultCode.Failure;
