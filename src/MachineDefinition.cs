@@ -28,10 +28,7 @@ namespace BrideVan.CommonComponents.Configuration
             // system installed on a drive other than C: is handled.
             // Where the folder is empty, as under Mono, the default drive stays.
             string commonProgramFiles = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
-            if (commonProgramFiles.Length > 0)
-            {
-                baseInstallDrive = Path.GetPathRoot(commonProgramFiles);
-            }
+            baseInstallDrive = (commonProgramFiles.Length > 0 ? Path.GetPathRoot(commonProgramFiles) : baseInstallDrive);
         }
 
         internal MachinePlatform Platform
