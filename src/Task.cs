@@ -97,15 +97,15 @@ namespace BrideVan.CommonComponents.Configuration
 
         internal bool ValidateTask(TaskValidationMode Mode)
         {
-            // Validation starts optimistic and clears the status, so an earlier warning does not
-            // persist after a successful check.
+            // Validation starts optimistic and clears the status and the platform conflict, so an
+            // earlier warning does not persist after a successful check.
             this.validated = true;
+            this.platformValidationConflict = false;
             this.SetTaskStatus(MessageBoxIcon.None, "");
             switch (Mode)
             {
                 case TaskValidationMode.Editing:
-                    // A 64-bit task cannot run on a 32-bit machine. The conflict flag is set here
-                    // but never cleared in this class.
+                    // A 64-bit task cannot run on a 32-bit machine.
                     if ((this.taskPlatform == MachinePlatform.Platform64bit) && (Program.LocalMachine.Platform == MachinePlatform.Platform32bit))
                     {
                         this.SetTaskStatus(MessageBoxIcon.Exclamation, "Warning! - This task is defined as a 64 bit task which cannot be managed on a 32 bit machine.");
@@ -193,7 +193,7 @@ namespace BrideVan.CommonComponents.Configuration
             // the report.
             string lingText = string.Format(" > Task: '{0}' ", this.name).PadRight(75);
             Program.ShowConsoleMessage(lingText, true);
-            RelatedReport.Write(string.Format(lingText, this.name));
+            RelatedReport.Write(lingText);
             RelatedReport.Write("Result: ");
             if (this.enabled)
             {

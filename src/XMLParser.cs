@@ -43,8 +43,9 @@ namespace BrideVan.CommonComponents.Configuration {
                     // Renaming the match takes it out of later path lookups, so the next sibling
                     // with the same name reaches the next source element.
                     result.Name = string.Format("{0}{1}", result.Name, Constants.XMLCONFIGTAG_Read);
+                    ConfigAttributes feedAttributes = new ConfigAttributes(result, nodeElementTest);
+                    // Empty elements skip the value handling; their attributes are still updated.
                     if (!nodeElementTest.IsEmpty) {
-                        ConfigAttributes feedAttributes = new ConfigAttributes(result, nodeElementTest);
                         // Children are looked up under the renamed parent, or they would no longer
                         // be found in the source.
                         string elementPathWithTag = string.Format("{0}{1}", elementPath, Constants.XMLCONFIGTAG_Read);
@@ -59,17 +60,16 @@ namespace BrideVan.CommonComponents.Configuration {
                                 nodeElementTest.SetValue(result.Value);
                             }
                         }
-                        switch (feedAttributes.AttributeUpdate) {
-                            case XMLAttributeUpdate.TargetWins:
-                                // Empty elements skip both value and attribute handling.
-                                continue;
-                            case XMLAttributeUpdate.Merge:
-                                nodeElementTest.ReplaceAttributes(MergeAttributes(result, nodeElementTest, false));
-                                continue;
-                            case XMLAttributeUpdate.SourceWins:
-                                nodeElementTest.ReplaceAttributes(result.Attributes());
-                                continue;
-                        }
+                    }
+                    switch (feedAttributes.AttributeUpdate) {
+                        case XMLAttributeUpdate.TargetWins:
+                            continue;
+                        case XMLAttributeUpdate.Merge:
+                            nodeElementTest.ReplaceAttributes(MergeAttributes(result, nodeElementTest, false));
+                            continue;
+                        case XMLAttributeUpdate.SourceWins:
+                            nodeElementTest.ReplaceAttributes(result.Attributes().Concat(nodeElementTest.Attributes().Where(x => x.Name.LocalName.StartsWith("QGCFG", StringComparison.InvariantCultureIgnoreCase))));
+                            continue;
                     }
                 }
             }
@@ -132,7 +132,7 @@ namespace BrideVan.CommonComponents.Configuration {
                             targetElement.ReplaceAttributes(MergeAttributes(sourceElementTest, targetElement, false));
                             break;
                         case XMLAttributeUpdate.SourceWins:
-                            targetElement.ReplaceAttributes(sourceElementTest.Attributes());
+                            targetElement.ReplaceAttributes(sourceElementTest.Attributes().Where(x => !x.Name.LocalName.StartsWith("QGCFG", StringComparison.InvariantCultureIgnoreCase)));
                             break;
                         case XMLAttributeUpdate.TargetWins:
                             break;

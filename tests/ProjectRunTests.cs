@@ -27,6 +27,7 @@ namespace BrideVan.CommonComponents.Configuration.Tests
         public void MergeTaskUpdatesTheTargetsNodes()
         {
             Task mergeTask = this.NewTask("merge", Source, Target, TaskXMLTargetUpdateType.ReplaceTargetNodesOnly);
+            mergeTask.Name = "merge {a}";
 
             this.Run(mergeTask);
 
@@ -34,6 +35,7 @@ namespace BrideVan.CommonComponents.Configuration.Tests
             Assert.Equal("<server name=\"beta\" port=\"80\">new</server>", merged.Element("server").ToString());
             Assert.Equal("kept", merged.Element("other").Value);
             Assert.Empty(Directory.GetFiles(this.Folder, "*.bak"));
+            Assert.Contains("Task: 'merge {a}'", this.Report());
         }
 
         [Fact]
@@ -88,14 +90,14 @@ namespace BrideVan.CommonComponents.Configuration.Tests
         [Fact]
         public void RefreshNodesOnlyTakesValuesFromTheSourceFileForStoredNodes()
         {
-            Task refreshTask = this.NewTask("refresh", Target, null, TaskXMLTargetUpdateType.ReplaceTargetFile);
-            refreshTask.SourceFile.Content = "<cfg><server>stored</server><own>mine</own></cfg>";
+            Task refreshTask = this.NewTask("refresh", "<cfg><server name=\"alpha\" port=\"80\">old</server><add key=\"a\" value=\"new\" /></cfg>", null, TaskXMLTargetUpdateType.ReplaceTargetFile);
+            refreshTask.SourceFile.Content = "<cfg><server>stored</server><own>mine</own><add QGCFGAttributeUpdate=\"SourceWins\" value=\"old\" /></cfg>";
             refreshTask.XMLSourceRefreshType = TaskXMLSourceRefreshType.RefreshNodesOnly;
 
             refreshTask.RefreshContent();
 
             Assert.Equal("Content refreshed.", refreshTask.StatusInfo);
-            Assert.Equal(XElement.Parse("<cfg><server name=\"alpha\" port=\"80\">old</server><own>mine</own></cfg>").ToString(), refreshTask.SourceFile.Content);
+            Assert.Equal(XElement.Parse("<cfg><server name=\"alpha\" port=\"80\">old</server><own>mine</own><add key=\"a\" value=\"new\" QGCFGAttributeUpdate=\"SourceWins\" /></cfg>").ToString(), refreshTask.SourceFile.Content);
         }
     }
 }

@@ -24,6 +24,7 @@ namespace BrideVan.CommonComponents.Configuration.Tests
             Assert.Equal("<kept a=\"target\">target</kept>", result.Element("kept").ToString());
             Assert.Equal("task", result.Element("replaced").Attribute("a").Value);
             Assert.Null(result.Element("replaced").Attribute("b"));
+            Assert.Null(result.Element("replaced").Attribute("QGCFGAttributeUpdate"));
             Assert.Equal("<group><added><child>new</child></added></group>", result.Element("group").ToString(SaveOptions.DisableFormatting));
         }
 
