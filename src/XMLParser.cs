@@ -68,7 +68,7 @@ namespace BrideVan.CommonComponents.Configuration {
                             nodeElementTest.ReplaceAttributes(MergeAttributes(result, nodeElementTest, false));
                             continue;
                         case XMLAttributeUpdate.SourceWins:
-                            nodeElementTest.ReplaceAttributes(result.Attributes().Concat(nodeElementTest.Attributes().Where(x => x.Name.LocalName.StartsWith("QGCFG", StringComparison.InvariantCultureIgnoreCase))));
+                            nodeElementTest.ReplaceAttributes(result.Attributes().Concat(nodeElementTest.Attributes().Where(IsConfigAttribute)));
                             continue;
                     }
                 }
@@ -132,7 +132,7 @@ namespace BrideVan.CommonComponents.Configuration {
                             targetElement.ReplaceAttributes(MergeAttributes(sourceElementTest, targetElement, false));
                             break;
                         case XMLAttributeUpdate.SourceWins:
-                            targetElement.ReplaceAttributes(sourceElementTest.Attributes().Where(x => !x.Name.LocalName.StartsWith("QGCFG", StringComparison.InvariantCultureIgnoreCase)));
+                            targetElement.ReplaceAttributes(sourceElementTest.Attributes().Where(x => !IsConfigAttribute(x)));
                             break;
                         case XMLAttributeUpdate.TargetWins:
                             break;
@@ -183,9 +183,9 @@ namespace BrideVan.CommonComponents.Configuration {
             XElement ReceivingElement,
             bool RemoveConfigAttributes) {
             List<XAttribute> xaNewAttributes = SourceElement.Attributes().ToList();
-            // Attributes named with this prefix are dropped from the source list, so they do not
-            // reach the result through it.
-            xaNewAttributes.RemoveAll(x => x.Name.LocalName.StartsWith("QGCFG", StringComparison.InvariantCultureIgnoreCase));
+            // The QGCFG control attributes are dropped from the source list, so they do not reach
+            // the result through it.
+            xaNewAttributes.RemoveAll(IsConfigAttribute);
 
             foreach (XAttribute xaItem in ReceivingElement.Attributes()) {
                 if (SourceElement.Attribute(xaItem.Name) == null) {
@@ -193,6 +193,12 @@ namespace BrideVan.CommonComponents.Configuration {
                 }
             }
             return xaNewAttributes.ToArray();
+        }
+        /// <summary>
+        /// True for the QGCFG-prefixed attributes that steer the merge rather than configure.
+        /// </summary>
+        private static bool IsConfigAttribute(XAttribute Attribute) {
+            return Attribute.Name.LocalName.StartsWith("QGCFG", StringComparison.InvariantCultureIgnoreCase);
         }
         /// <summary>
         /// Appends the tag to every descendant name, skipping any child that already holds it; the
