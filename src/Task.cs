@@ -85,7 +85,7 @@ namespace BrideVan.CommonComponents.Configuration
             return this.CreateTargetConfigurationContent(this.sourceFile.Content, this.xmlTargetUpdateType);
         }
 
-        internal string CreateCreateTargetConfigurationContentTargetConfiguration(string TaskConfigurationContent)
+        internal string CreateTargetConfigurationContent(string TaskConfigurationContent)
         {
             return this.CreateTargetConfigurationContent(TaskConfigurationContent, this.xmlTargetUpdateType);
         }
@@ -191,9 +191,9 @@ namespace BrideVan.CommonComponents.Configuration
             string tempMessage;
             // The task name is padded to 75 characters so that the "Result:" column lines up in
             // the report.
-            string lingText = string.Format(" > Task: '{0}' ", this.name).PadRight(75);
-            Program.ShowConsoleMessage(lingText, true);
-            RelatedReport.Write(lingText);
+            string lineText = string.Format(" > Task: '{0}' ", this.name).PadRight(75);
+            Program.ShowConsoleMessage(lineText, true);
+            RelatedReport.Write(lineText);
             RelatedReport.Write("Result: ");
             if (this.enabled)
             {
@@ -226,8 +226,7 @@ namespace BrideVan.CommonComponents.Configuration
                             case TaskXMLTargetUpdateType.ReplaceTargetNodesOnly:
                                 // A node-only update merges the stored content into the existing
                                 // target before saving.
-                                string TaskContent = this.CreateTargetConfigurationContent(this.sourceFile.Content, this.xmlTargetUpdateType);
-                                this.targetFile.SaveFile(TaskContent, this.backupTargetBeforeUpdate);
+                                this.targetFile.SaveFile(this.CreateTargetConfigurationContent(this.sourceFile.Content, this.xmlTargetUpdateType), this.backupTargetBeforeUpdate);
                                 tempMessage = string.Format("Task completed, target configuration updated (\"{0}\")", this.targetFile.GetFullPath());
                                 Program.ShowConsoleMessage(tempMessage, true);
                                 RelatedReport.Write(tempMessage);
@@ -252,13 +251,13 @@ namespace BrideVan.CommonComponents.Configuration
                                 // writing the full source content, because there is nothing to
                                 // merge into.
                                 this.targetFile.SaveFile(this.sourceFile.Content, false);
-                                tempMessage = string.Format("Task completed, target configuration created.");
+                                tempMessage = "Task completed, target configuration created.";
                                 Program.ShowConsoleMessage(tempMessage, true);
                                 RelatedReport.Write(tempMessage);
                                 break;
                             case TaskXMLTargetUpdateType.RemoveTargetFile:
                                 this.targetFile.DeleteFile();
-                                tempMessage = string.Format("Task completed, target configuration does not exist.");
+                                tempMessage = "Task completed, target configuration does not exist.";
                                 Program.ShowConsoleMessage(tempMessage, true);
                                 RelatedReport.Write(tempMessage);
                                 break;
@@ -299,7 +298,6 @@ namespace BrideVan.CommonComponents.Configuration
         /// </summary>
         internal bool RefreshContent()
         {
-            string newContent = string.Empty;
             statusInfo = string.Empty;
             statusIcon = MessageBoxIcon.Information;
             switch (this.xmlSourceRefreshType)
@@ -307,8 +305,7 @@ namespace BrideVan.CommonComponents.Configuration
                 case TaskXMLSourceRefreshType.ReplaceWithSource:
                     if (this.sourceFile.Exists())
                     {
-                        newContent = this.sourceFile.LoadContentFromFile(TaskXMLSourceRefreshType.ReplaceWithSource);
-                        this.sourceFile.Content = newContent;
+                        this.sourceFile.Content = this.sourceFile.LoadContentFromFile(TaskXMLSourceRefreshType.ReplaceWithSource);
                         statusInfo = "Content replaced.";
                     }
                     else
@@ -322,8 +319,7 @@ namespace BrideVan.CommonComponents.Configuration
                     {
                         // The current content is passed in so that only nodes already present are
                         // refreshed, even though the mode argument says ReplaceWithSource.
-                        newContent = this.sourceFile.LoadContentFromFile(TaskXMLSourceRefreshType.ReplaceWithSource, this.sourceFile.Content);
-                        this.sourceFile.Content = newContent;
+                        this.sourceFile.Content = this.sourceFile.LoadContentFromFile(TaskXMLSourceRefreshType.ReplaceWithSource, this.sourceFile.Content);
                         statusInfo = "Content refreshed.";
                     }
                     else
