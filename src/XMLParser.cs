@@ -20,9 +20,9 @@ namespace BrideVan.CommonComponents.Configuration {
             XDocument currentXDocument = XDocument.Parse(XMLCurrentTaskContent);
             XDocument xdocMergeSource = XDocument.Parse(XMLContentToBeMerged);
             // A parsed document has at most one root element, so this loop runs once.
-            foreach (XElement xelTest in currentXDocument.Elements()) {
-                string xelPath = "/" + xelTest.Name.ToString();
-                CompareChildElements(xelTest, xelPath, xdocMergeSource);
+            foreach (XElement rootElement in currentXDocument.Elements()) {
+                string rootPath = "/" + rootElement.Name.ToString();
+                CompareChildElements(rootElement, rootPath, xdocMergeSource);
             }
             return currentXDocument.ToString();
         }
@@ -31,44 +31,43 @@ namespace BrideVan.CommonComponents.Configuration {
         /// text value may be copied.
         /// </summary>
         private static int CompareChildElements(XElement ParentElement, string ParentPath, XDocument MergeSource) {
-            string nodePath = ParentPath;
             int counter = 0;
-            foreach (XElement nodeElementTest in ParentElement.Elements()) {
+            foreach (XElement currentElement in ParentElement.Elements()) {
                 counter++;
-                string elementPath = string.Format("{0}/{1}", nodePath, nodeElementTest.Name.ToString());
+                string elementPath = string.Format("{0}/{1}", ParentPath, currentElement.Name.ToString());
                 // Finds only the first source element on the path; of siblings with the same name
                 // in the current document, each matches that same first source element.
-                var result = MergeSource.XPathSelectElement(elementPath);
-                if (result != null) {
+                var sourceElement = MergeSource.XPathSelectElement(elementPath);
+                if (sourceElement != null) {
                     // Renaming the match takes it out of later path lookups, so the next sibling
                     // with the same name reaches the next source element.
-                    result.Name = string.Format("{0}{1}", result.Name, Constants.XMLCONFIGTAG_Read);
-                    ConfigAttributes feedAttributes = new ConfigAttributes(result, nodeElementTest);
+                    sourceElement.Name = string.Format("{0}{1}", sourceElement.Name, Constants.XMLCONFIGTAG_Read);
+                    ConfigAttributes configAttributes = new ConfigAttributes(sourceElement, currentElement);
                     // Empty elements skip the value handling; their attributes are still updated.
-                    if (!nodeElementTest.IsEmpty) {
+                    if (!currentElement.IsEmpty) {
                         // Children are looked up under the renamed parent, or they would no longer
                         // be found in the source.
                         string elementPathWithTag = string.Format("{0}{1}", elementPath, Constants.XMLCONFIGTAG_Read);
                         // The recursion runs before the value check, so children are merged
                         // whatever the value setting; the text value is only replaced on leaves.
-                        if ((CompareChildElements(nodeElementTest, elementPathWithTag, MergeSource) == 0) && (feedAttributes.ValueUpdate == XMLValueUpdate.SourceWins)) {
+                        if ((CompareChildElements(currentElement, elementPathWithTag, MergeSource) == 0) && (configAttributes.ValueUpdate == XMLValueUpdate.SourceWins)) {
                             // Keeps a CDATA section as CDATA instead of escaping its text.
-                            if (result.FirstNode != null && result.FirstNode.NodeType == XmlNodeType.CDATA) {
-                                nodeElementTest.ReplaceNodes(new XCData(result.Value));
+                            if (sourceElement.FirstNode != null && sourceElement.FirstNode.NodeType == XmlNodeType.CDATA) {
+                                currentElement.ReplaceNodes(new XCData(sourceElement.Value));
                             }
                             else {
-                                nodeElementTest.SetValue(result.Value);
+                                currentElement.SetValue(sourceElement.Value);
                             }
                         }
                     }
-                    switch (feedAttributes.AttributeUpdate) {
+                    switch (configAttributes.AttributeUpdate) {
                         case XMLAttributeUpdate.TargetWins:
                             continue;
                         case XMLAttributeUpdate.Merge:
-                            nodeElementTest.ReplaceAttributes(MergeAttributes(result, nodeElementTest, false));
+                            currentElement.ReplaceAttributes(MergeAttributes(sourceElement, currentElement, false));
                             continue;
                         case XMLAttributeUpdate.SourceWins:
-                            nodeElementTest.ReplaceAttributes(result.Attributes().Concat(nodeElementTest.Attributes().Where(IsConfigAttribute)));
+                            currentElement.ReplaceAttributes(sourceElement.Attributes().Concat(currentElement.Attributes().Where(IsConfigAttribute)));
                             continue;
                     }
                 }
@@ -96,9 +95,9 @@ namespace BrideVan.CommonComponents.Configuration {
                 TargetConfiguration = new XDocument();
             }
 
-            foreach (XElement xelTest in TaskConfiguration.Elements()) {
-                string xelPath = "/" + xelTest.Name.ToString();
-                CompareTargetElements(xelTest, xelPath, TargetConfiguration, null);
+            foreach (XElement rootElement in TaskConfiguration.Elements()) {
+                string rootPath = "/" + rootElement.Name.ToString();
+                CompareTargetElements(rootElement, rootPath, TargetConfiguration, null);
             }
             // Temporary name suffixes tell handled elements apart during the walk; they are
             // removed from the whole tree before the result is returned.
@@ -115,24 +114,23 @@ namespace BrideVan.CommonComponents.Configuration {
         /// element is never added.
         /// </summary>
         private static int CompareTargetElements(XElement TaskSourceElement, string TaskPath, XDocument TargetConfiguration, XElement RelatedTargetParentElement) {
-            string sourcePath = TaskPath;
             int counter = 0;
-            foreach (XElement sourceElementTest in TaskSourceElement.Elements()) {
+            foreach (XElement sourceElement in TaskSourceElement.Elements()) {
                 counter++;
 
-                string sourceElementFullPath = string.Format("{0}/{1}", sourcePath, sourceElementTest.Name.ToString());
+                string sourceElementFullPath = string.Format("{0}/{1}", TaskPath, sourceElement.Name.ToString());
                 var targetElement = TargetConfiguration.XPathSelectElement(sourceElementFullPath);
                 if (targetElement != null) {
-                    ConfigAttributes pAttributes = new ConfigAttributes(sourceElementTest, targetElement);
+                    ConfigAttributes configAttributes = new ConfigAttributes(sourceElement, targetElement);
                     // The name is rebuilt from the source name plus the suffix, which also keeps
                     // the element from matching the same path again.
-                    targetElement.Name = string.Format("{0}{1}", sourceElementTest.Name, Constants.XMLCONFIGTAG_Updated);
-                    switch (pAttributes.AttributeUpdate) {
+                    targetElement.Name = string.Format("{0}{1}", sourceElement.Name, Constants.XMLCONFIGTAG_Updated);
+                    switch (configAttributes.AttributeUpdate) {
                         case XMLAttributeUpdate.Merge:
-                            targetElement.ReplaceAttributes(MergeAttributes(sourceElementTest, targetElement, false));
+                            targetElement.ReplaceAttributes(MergeAttributes(sourceElement, targetElement, false));
                             break;
                         case XMLAttributeUpdate.SourceWins:
-                            targetElement.ReplaceAttributes(sourceElementTest.Attributes().Where(x => !IsConfigAttribute(x)));
+                            targetElement.ReplaceAttributes(sourceElement.Attributes().Where(x => !IsConfigAttribute(x)));
                             break;
                         case XMLAttributeUpdate.TargetWins:
                             break;
@@ -142,30 +140,29 @@ namespace BrideVan.CommonComponents.Configuration {
                     string sourceElementFullPathTagged = string.Format("{0}{1}", sourceElementFullPath, Constants.XMLCONFIGTAG_Updated);
                     // Only leaves take the source text; setting a value on a parent would replace
                     // its children.
-                    if (CompareTargetElements(sourceElementTest, sourceElementFullPathTagged, TargetConfiguration, targetElement) == 0) {
+                    if (CompareTargetElements(sourceElement, sourceElementFullPathTagged, TargetConfiguration, targetElement) == 0) {
                         bool UpdateValue = true;
-                        if (pAttributes.ValueUpdate == XMLValueUpdate.TargetWins) {
+                        if (configAttributes.ValueUpdate == XMLValueUpdate.TargetWins) {
                             UpdateValue = false;
                         }
                         if (UpdateValue) {
-                            if (sourceElementTest.FirstNode != null && sourceElementTest.FirstNode.NodeType == XmlNodeType.CDATA) {
-                                targetElement.ReplaceNodes(new XCData(sourceElementTest.Value));
+                            if (sourceElement.FirstNode != null && sourceElement.FirstNode.NodeType == XmlNodeType.CDATA) {
+                                targetElement.ReplaceNodes(new XCData(sourceElement.Value));
                             }
                             else {
-                                targetElement.SetValue(sourceElementTest.Value);
+                                targetElement.SetValue(sourceElement.Value);
                             }
                         }
                     }
                 }
                 else {
                     if (RelatedTargetParentElement != null) {
-                        ConfigAttributes pAttributes = new ConfigAttributes(sourceElementTest, null);
-                        if ((pAttributes.ElementUpdate == XMLElementUpdate.AddMissingElement)) {
+                        ConfigAttributes configAttributes = new ConfigAttributes(sourceElement, null);
+                        if ((configAttributes.ElementUpdate == XMLElementUpdate.AddMissingElement)) {
                             // Adds the source element itself; it is tagged as added so that the
                             // paths of later siblings do not match inside it.
-                            XElement newElementTree = sourceElementTest;
-                            AddXMLElementTreeTagging(newElementTree, Constants.XMLCONFIGTAG_Added);
-                            RelatedTargetParentElement.Add(newElementTree);
+                            AddXMLElementTreeTagging(sourceElement, Constants.XMLCONFIGTAG_Added);
+                            RelatedTargetParentElement.Add(sourceElement);
                         }
                     }
                 }
