@@ -57,7 +57,7 @@ namespace BrideVan.CommonComponents.Configuration
         internal void ConcludeReport(string Message)
         {
             content = string.Format("{0}{1}", content, Environment.NewLine);
-            content = string.Format("{0}{1}{2}", content, Message, Environment.NewLine); ;
+            content = string.Format("{0}{1}{2}", content, Message, Environment.NewLine);
             content = string.Format("{0}{1}", content, Environment.NewLine);
         }
 
