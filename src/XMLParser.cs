@@ -67,7 +67,9 @@ namespace BrideVan.CommonComponents.Configuration {
                             currentElement.ReplaceAttributes(MergeAttributes(sourceElement, currentElement, false));
                             continue;
                         case XMLAttributeUpdate.SourceWins:
-                            currentElement.ReplaceAttributes(sourceElement.Attributes().Concat(currentElement.Attributes().Where(IsConfigAttribute)));
+                            // The stored QGCFG settings are kept unless the file holds the same
+                            // one, whose value then stands, as it does in ConfigAttributes.
+                            currentElement.ReplaceAttributes(sourceElement.Attributes().Concat(currentElement.Attributes().Where(x => IsConfigAttribute(x) && (sourceElement.Attribute(x.Name) == null))));
                             continue;
                     }
                 }

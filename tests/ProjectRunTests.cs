@@ -90,7 +90,7 @@ namespace BrideVan.CommonComponents.Configuration.Tests
         [Fact]
         public void RefreshNodesOnlyTakesValuesFromTheSourceFileForStoredNodes()
         {
-            Task refreshTask = this.NewTask("refresh", "<cfg><server name=\"alpha\" port=\"80\">old</server><add key=\"a\" value=\"new\" /></cfg>", null, TaskXMLTargetUpdateType.ReplaceTargetFile);
+            Task refreshTask = this.NewTask("refresh", "<cfg><server name=\"alpha\" port=\"80\">old</server><add key=\"a\" value=\"new\" QGCFGAttributeUpdate=\"SourceWins\" /></cfg>", null, TaskXMLTargetUpdateType.ReplaceTargetFile);
             refreshTask.SourceFile.Content = "<cfg><server>stored</server><own>mine</own><add QGCFGAttributeUpdate=\"SourceWins\" value=\"old\" /></cfg>";
             refreshTask.XMLSourceRefreshType = TaskXMLSourceRefreshType.RefreshNodesOnly;
 
