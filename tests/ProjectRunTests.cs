@@ -91,13 +91,13 @@ namespace BrideVan.CommonComponents.Configuration.Tests
         public void RefreshNodesOnlyTakesValuesFromTheSourceFileForStoredNodes()
         {
             Task refreshTask = this.NewTask("refresh", "<cfg><server name=\"alpha\" port=\"80\">old</server><add key=\"a\" value=\"new\" QGCFGAttributeUpdate=\"SourceWins\" /></cfg>", null, TaskXMLTargetUpdateType.ReplaceTargetFile);
-            refreshTask.SourceFile.Content = "<cfg><server>stored</server><own>mine</own><add QGCFGAttributeUpdate=\"SourceWins\" value=\"old\" /></cfg>";
+            refreshTask.SourceFile.Content = "<cfg><server>stored</server><own>mine</own><add QGCFGAttributeUpdate=\"SourceWins\" QGCFGValueUpdate=\"TargetWins\" value=\"old\" /></cfg>";
             refreshTask.XMLSourceRefreshType = TaskXMLSourceRefreshType.RefreshNodesOnly;
 
             refreshTask.RefreshContent();
 
             Assert.Equal("Content refreshed.", refreshTask.StatusInfo);
-            Assert.Equal(XElement.Parse("<cfg><server name=\"alpha\" port=\"80\">old</server><own>mine</own><add key=\"a\" value=\"new\" QGCFGAttributeUpdate=\"SourceWins\" /></cfg>").ToString(), refreshTask.SourceFile.Content);
+            Assert.Equal(XElement.Parse("<cfg><server name=\"alpha\" port=\"80\">old</server><own>mine</own><add key=\"a\" value=\"new\" QGCFGAttributeUpdate=\"SourceWins\" QGCFGValueUpdate=\"TargetWins\" /></cfg>").ToString(), refreshTask.SourceFile.Content);
         }
     }
 }
